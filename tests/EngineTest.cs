@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts from a fresh engine with saved prefs in a file of its own.</summary>
+public abstract class EngineTest
+{
+    protected static readonly string PrefsFile = Path.Combine(Path.GetTempPath(), "standin-tests-prefs.txt");
+
+    protected EngineTest()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", PrefsFile);
+        File.Delete(PrefsFile);
+        Engine.Reset();
+    }
+
+    /// <summary>Adds a scene built by the given code to the build and loads it.</summary>
+    protected static void Scene(Action build, string name = "Test")
+    {
+        Engine.AddScene(name, build);
+        Engine.LoadScene(name);
+    }
+
+    protected static T Add<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
+
+    protected static GameObject Inactive(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    protected static void Frames(int count, float step = 1f / 60f)
+    {
+        for (int i = 0; i < count; i++) Engine.Frame(step);
+    }
+
+    /// <summary>Presses a key for one frame, then releases it.</summary>
+    protected static void Tap(KeyCode key)
+    {
+        Engine.Press(key);
+        Engine.Frame();
+        Engine.Release(key);
+    }
+}
