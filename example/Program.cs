@@ -1,29 +1,10 @@
-// The start: plays the host's part for two scenes built as the saved scenes would be.
+// The start: plays the host's part for the two scenes of Scenes.cs.
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-Engine.AddScene("Menu", () =>
-{
-    var menu = new GameObject("MainMenu").AddComponent<MainMenuManager>();
-    menu.newGameButton = new GameObject("NewGame").AddComponent<Button>();
-    menu.loadGameButton = new GameObject("LoadGame").AddComponent<Button>();
-    menu.newGameSceneName = "Level1";
-    Engine.Set(menu, "blackOutImage", new GameObject("BlackOut").AddComponent<CanvasGroup>());
-    new GameObject("VersionLabel").AddComponent<VersionDisplay>();
-});
-
-Engine.AddScene("Level1", () =>
-{
-    new GameObject("Checkpoint").AddComponent<SceneCheckpoint>();
-    var quitter = new GameObject("Quitter");
-    quitter.AddComponent<QuitGameScript>();
-    quitter.SetActive(false);
-    var entry = new DelayedActivation.DelayedEntry { target = quitter, action = DelayedActivation.ActivationAction.Enable, delayInSeconds = 2f };
-    Engine.Set(new GameObject("Timer").AddComponent<DelayedActivation>(), "entries", new[] { entry });
-});
-
+Scenes.AddToBuild();
 Engine.LoadScene("Menu");
 Engine.Frame();
 Console.WriteLine("Label: " + GameObject.Find("VersionLabel").GetComponent<Text>().text);

@@ -6,7 +6,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>Each test starts from a fresh engine with saved prefs in a file of its own.</summary>
-public abstract class EngineTest
+public abstract class EngineTest : IDisposable
 {
     protected static readonly string PrefsFile = Path.Combine(Path.GetTempPath(), "standin-tests-prefs.txt");
 
@@ -16,6 +16,9 @@ public abstract class EngineTest
         File.Delete(PrefsFile);
         Engine.Reset();
     }
+
+    /// <summary>A script that threw fails the test, as its error would show in the engine's console.</summary>
+    public void Dispose() => Assert.DoesNotContain(Engine.Log, line => line.StartsWith("Exception"));
 
     /// <summary>Adds a scene built by the given code to the build and loads it.</summary>
     protected static void Scene(Action build, string name = "Test")
