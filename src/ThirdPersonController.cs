@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent(typeof(CharacterController))]
-public class ThirdPersonController : MonoBehaviour
+public class ThirdPersonController : MonoBehaviour, ICameraRestPoseProvider
 {
     [Header("State Blockers (Active GameObjects)")]
     [Tooltip("If this object is active, the player cannot move or look around.")]
@@ -104,6 +104,8 @@ public class ThirdPersonController : MonoBehaviour
     
     // Stores the smoothed position of the orbit anchor so the camera glides instead of jittering.
     private Vector3 currentPivot;
+    // The camera position set by HandleCameraOrbit, which CameraShake shakes around; null until set.
+    private Vector3? cameraRestPose;
 
     // Disables/enables the player entirely (e.g. for the title screen). When disabled the
     // GameObject is fully inactive, which stops Update/LateUpdate, the CharacterController,
@@ -490,12 +492,19 @@ public class ThirdPersonController : MonoBehaviour
 
         // Position and Rotation applied precisely. No interpolation/smoothing (resolves the rubberbanding/jitter).
         playerCamera.transform.position = targetPosition;
+        cameraRestPose = targetPosition;
         playerCamera.transform.rotation = targetRotation * initialLocalRotation;
     }
 
     // ==========================================
     // UTILITIES
     // ==========================================
+    public bool TryGetFirstPersonCameraRestPose(out Vector3 pose)
+    {
+        pose = cameraRestPose ?? Vector3.zero;
+        return cameraRestPose.HasValue;
+    }
+
     void LockCursor()
     {
         Cursor.lockState = CursorLockMode.Locked;
