@@ -317,6 +317,7 @@ public class Mimicker : MonoBehaviour
                 if (poses[i] != null && i != keeper && poses[i].gameObject.activeSelf)
                 {
                     poses[i].gameObject.SetActive(false);
+                    _previousStates[i] = false;
                 }
             }
             _currentPoseIndex = keeper;

@@ -53,7 +53,7 @@ public class NPCWaypointGuide : MonoBehaviour
 
     private int currentWaypointIndex;
     private bool waitingForPlayer;
-    private bool isCurrentlyWalking;
+    private bool isCurrentlyWalking = true; // so that Start's call writes both models
     private float waitStartedAt;
 
     void Start()

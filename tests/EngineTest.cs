@@ -15,6 +15,8 @@ public abstract class EngineTest : IDisposable
         Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", PrefsFile);
         File.Delete(PrefsFile);
         Engine.Reset();
+        // A script's static state is fresh at a new run too.
+        typeof(PauseManager).GetProperty("IsPaused").SetValue(null, false);
     }
 
     /// <summary>A script that threw fails the test, as its error would show in the engine's console.</summary>
