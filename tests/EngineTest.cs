@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>Each test starts from a fresh engine with saved prefs in a file of its own.</summary>
 public abstract class EngineTest : IDisposable
 {
-    protected static readonly string PrefsFile = Path.Combine(Path.GetTempPath(), "standin-tests-prefs.txt");
+    protected static readonly string PrefsFile = Path.Combine(Path.GetTempPath(), "standin-tests-prefs-" + Environment.ProcessId + ".txt");
 
     protected EngineTest()
     {
