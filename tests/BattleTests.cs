@@ -23,13 +23,6 @@ public class BattleTests : EngineTest
     static void End(GameObject go, string marker = "END") => go.transform.Find(marker).gameObject.SetActive(true);
     static void F(int n) => Frames(n, .25f);
 
-    static void Key(KeyCode key)
-    {
-        Engine.Press(key);
-        F(1);
-        Engine.Release(key);
-    }
-
     // Both controllers joined as the fight's scene joins them: one attack (dodged by a left slide),
     // rows of one attack, 1 s idle and between waits, 2 s tired, no combos.
     void Fight()
@@ -74,7 +67,7 @@ public class BattleTests : EngineTest
     {
         int n = 0;
         for (; n < 80 && !pre.activeSelf; n++) F(1);
-        if (key != KeyCode.None) Key(key);
+        if (key != KeyCode.None) Tap(key, .25f);
         End(pre);
         F(1);
         Assert.True(punch.activeSelf);
@@ -92,14 +85,14 @@ public class BattleTests : EngineTest
         F(1);
         Assert.Equal("100%", p.healthText.text);
         Assert.True(p.idleObj.activeSelf);
-        Key(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse0, .25f);
         Assert.Equal(S.Punching, p.CurrentState);
         Assert.True(p.punch1Obj.activeSelf ^ p.punch2Obj.activeSelf);
         Assert.Equal(E.Dodge, e.CurrentState);
         foreach ((KeyCode k, S s, GameObject o) in new[] { (KeyCode.Mouse0, S.Punching, PlayerPunch()),
             (KeyCode.A, S.SlideLeft, p.slideLeftObj), (KeyCode.D, S.SlideRight, p.slideRightObj), (KeyCode.S, S.SlideBack, p.slideBackObj) })
         {
-            if (k != KeyCode.Mouse0) Key(k);
+            if (k != KeyCode.Mouse0) Tap(k, .25f);
             Assert.Equal(s, p.CurrentState);
             Assert.False(p.idleObj.activeSelf);
             End(o);
@@ -153,7 +146,7 @@ public class BattleTests : EngineTest
         F(1);
         Assert.Equal(E.Tired, e.CurrentState);
         Assert.True(e.tiredObj.activeSelf);
-        Key(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse0, .25f);
         Assert.Equal(90, e.currentHealth);
         Assert.Equal(.9f, e.healthBar.value);
         Assert.Equal(E.GotAttacked, e.CurrentState);
@@ -180,7 +173,7 @@ public class BattleTests : EngineTest
     {
         Fight();
         F(2);
-        Key(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse0, .25f);
         Assert.Equal(E.Dodge, e.CurrentState);
         Assert.Equal(100, e.currentHealth);
         End(PlayerPunch());
@@ -192,11 +185,11 @@ public class BattleTests : EngineTest
         Strike();
         End(punch);
         F(1);
-        Key(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse0, .25f);
         Assert.Equal(E.GotAttacked, e.CurrentState);
         End(PlayerPunch());
         F(1);
-        Key(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse0, .25f);
         Assert.Equal(90, e.currentHealth);
     }
 
@@ -238,13 +231,13 @@ public class BattleTests : EngineTest
         Strike();
         End(punch);
         F(1);
-        Key(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse0, .25f);
         Assert.Equal(E.Dead, e.CurrentState);
         Assert.True(e.deathObj.activeSelf);
         Assert.Equal(0f, e.healthBar.value);
         End(PlayerPunch());
         F(40);
-        Key(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse0, .25f);
         Assert.Equal(E.Dead, e.CurrentState);
         Assert.False(pre.activeSelf);
         Assert.Equal(90, p.currentHealth);
@@ -256,21 +249,21 @@ public class BattleTests : EngineTest
         Fight();
         F(1);
         End(p.slideLeftObj);
-        Key(KeyCode.A);
+        Tap(KeyCode.A, .25f);
         F(4);
-        Key(KeyCode.D);
+        Tap(KeyCode.D, .25f);
         Assert.Equal(S.SlideLeft, p.CurrentState);
         Assert.False(p.slideRightObj.activeSelf);
         End(p.slideLeftObj);
         F(1);
-        Key(KeyCode.Escape);
-        Key(KeyCode.A);
+        Tap(KeyCode.Escape, .25f);
+        Tap(KeyCode.A, .25f);
         Assert.Equal(S.Idle, p.CurrentState);
-        Key(KeyCode.Escape);
+        Tap(KeyCode.Escape, .25f);
         p.TakeDamage(150);
         Assert.Equal(0, p.currentHealth);
         Assert.True(p.gameOverObj.activeSelf);
-        Key(KeyCode.A);
+        Tap(KeyCode.A, .25f);
         Assert.Equal(S.Idle, p.CurrentState);
         End(p.hitUIObj);
         F(1);

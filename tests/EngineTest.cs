@@ -44,10 +44,10 @@ public abstract class EngineTest : IDisposable
     }
 
     /// <summary>Presses a key for one frame, then releases it.</summary>
-    protected static void Tap(KeyCode key)
+    protected static void Tap(KeyCode key, float step = 1f / 60f)
     {
         Engine.Press(key);
-        Engine.Frame();
+        Engine.Frame(step);
         Engine.Release(key);
     }
 }
