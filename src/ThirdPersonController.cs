@@ -104,7 +104,7 @@ public class ThirdPersonController : MonoBehaviour, ICameraRestPoseProvider
     
     // Stores the smoothed position of the orbit anchor so the camera glides instead of jittering.
     private Vector3 currentPivot;
-    // The camera position set by HandleCameraOrbit, which CameraShake shakes around; null until set.
+    // The camera's local position as HandleCameraOrbit left it, which CameraShake shakes around; null until set.
     private Vector3? cameraRestPose;
 
     // Disables/enables the player entirely (e.g. for the title screen). When disabled the
@@ -492,7 +492,7 @@ public class ThirdPersonController : MonoBehaviour, ICameraRestPoseProvider
 
         // Position and Rotation applied precisely. No interpolation/smoothing (resolves the rubberbanding/jitter).
         playerCamera.transform.position = targetPosition;
-        cameraRestPose = targetPosition;
+        cameraRestPose = playerCamera.transform.localPosition;
         playerCamera.transform.rotation = targetRotation * initialLocalRotation;
     }
 

@@ -297,28 +297,40 @@ public class PhysicsTests : EngineTest
     [Fact]
     public void ShakeOfThePlayersCameraFollowsTheControllersPose()
     {
-        CameraShake shake = null;
-        var p = OnFloor(0, cam =>
+        // A direct child of the player, which the controller unparents, then one under a boom, which stays parented.
+        foreach (bool boom in new[] { false, true })
         {
-            shake = cam.gameObject.AddComponent<CameraShake>();
-            shake.shakeAmount = 0.1f;
-            shake.playOnEnable = false;
-        });
-        Engine.Press(KeyCode.W);
-        Frames(60);
-        shake.PlayShake();
-        float most = 0;
-        for (int i = 0; i < 30; i++)
-        {
-            Engine.Frame();
-            float off = Vector3.Distance(Pos(shake), new Vector3(0, 1.6f, Pos(p).z - 4.25f));
-            Assert.InRange(off, 0, 0.11f);
-            most = Math.Max(most, off);
+            CameraShake shake = null;
+            var p = OnFloor(0, cam =>
+            {
+                if (boom)
+                {
+                    Transform arm = new GameObject("Camera Boom").transform;
+                    arm.parent = cam.transform.parent;
+                    arm.localPosition = Vector3.zero;
+                    cam.transform.parent = arm;
+                }
+                shake = cam.gameObject.AddComponent<CameraShake>();
+                shake.shakeAmount = 0.1f;
+                shake.playOnEnable = false;
+            });
+            Engine.Press(KeyCode.W);
+            Frames(60);
+            shake.PlayShake();
+            float most = 0;
+            for (int i = 0; i < 30; i++)
+            {
+                Engine.Frame();
+                float off = Vector3.Distance(Pos(shake), new Vector3(0, 1.6f, Pos(p).z - 4.25f));
+                Assert.InRange(off, 0, 0.11f);
+                most = Math.Max(most, off);
+            }
+            Assert.True(most > 0.02f);
+            Frames(40);
+            Assert.False(shake.enabled);
+            Near(new Vector3(0, 1.6f, Pos(p).z - 4.25f), Pos(shake));
+            Assert.Equal(boom, shake.transform.parent != null);
         }
-        Assert.True(most > 0.02f);
-        Frames(40);
-        Assert.False(shake.enabled);
-        Near(new Vector3(0, 1.6f, Pos(p).z - 4.25f), Pos(shake));
     }
 
     static TriggerScript Zone(Vector3 at, Vector3 size)
