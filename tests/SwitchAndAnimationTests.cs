@@ -147,9 +147,7 @@ public class SwitchAndAnimationTests : EngineTest
             s.overrideAllDelays = true; s.globalDelayAll = 0.25f;
             s.pressingEnable.Add(S(on, 0f));
         });
-        Engine.Press(KeyCode.E);
-        Engine.Frame(0.125f);
-        Engine.Release(KeyCode.E);
+        Tap(KeyCode.E, 0.125f);
         Engine.Frame(0.125f);
         Assert.False(on.activeSelf);
         Engine.Frame(0.125f);
