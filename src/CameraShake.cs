@@ -175,7 +175,7 @@ public class CameraShake : MonoBehaviour
         {
             restLocalPos = providerRestPose;
         }
-        else if (remainingDuration <= 0f || remainingDuration >= shakeDuration - Mathf.Epsilon)
+        else
         {
             restLocalPos = camTransform.localPosition;
         }

@@ -78,11 +78,11 @@ public class InteractorScript : MonoBehaviour
             return;
         }
 
-        // Once spent, the prompt is released every frame so it cannot stay claimed after the final
-        // press.
+        // Once spent, its claim on a fading prompt is released every frame so it cannot stay claimed
+        // after the final press; a plain prompt, hidden by that press, is left to other interactors.
         if (hasInteracted && interactOnce)
         {
-            SetUIActive(false);
+            if (activeController != null) activeController.Release(this);
             return;
         }
 
@@ -156,6 +156,7 @@ public class InteractorScript : MonoBehaviour
     private void OnDisable()
     {
         // Make sure a destroyed / disabled interactor never leaves the UI stuck on.
+        if (isPlayerInRange) SetUIActive(false);
         isPlayerInRange = false;
         if (activeController != null)
         {

@@ -76,7 +76,7 @@ public class Mimicker : MonoBehaviour
     private int _currentPoseIndex = -1;
     private bool[] _previousStates;
     /// <summary>
-    /// One entry per transform under characterRoot, including the root itself under the empty path.
+    /// One entry per transform under characterRoot, not the root itself, which stays free to move.
     /// </summary>
     private readonly List<BoneEntry> _boneEntries = new List<BoneEntry>();
     /// <summary>
@@ -133,9 +133,10 @@ public class Mimicker : MonoBehaviour
 
         // Base rig: every bone under characterRoot, keyed by its relative path (e.g. "Armature/Hips/Spine").
         var baseBones = new Dictionary<string, Transform>();
-        // Paths are relative to each root, so the base root and each pose root both map to the
-        // empty path and their bones match by relative path.
+        // Paths are relative to each root, so bones match by relative path. The root itself, under
+        // the empty path, is left out, so whatever moves the character keeps doing so.
         CollectBones(characterRoot, "", baseBones);
+        baseBones.Remove("");
 
         // Collect a lookup of relative-path -> transform for each pose root.
         var poseBoneLookups = new List<Dictionary<string, Transform>>();

@@ -167,6 +167,13 @@ public class ThirdPersonController : MonoBehaviour, ICameraRestPoseProvider
             playerAnimator = GetComponentInChildren<Animator>();
         }
 
+        // With no camera there is nothing to orbit and Update does nothing, so only the cursor is locked.
+        if (playerCamera == null)
+        {
+            LockCursor();
+            return;
+        }
+
         // Safely extract the Euler angles Unity already has for the camera
         Vector3 initialEuler = playerCamera.transform.eulerAngles;
         yaw = initialEuler.y;

@@ -54,12 +54,12 @@ public class TriggerScript : MonoBehaviour
     }
 
     /// <summary>
-    /// With triggerOnce off, this repeats every physics step while the player stays inside,
-    /// starting new coroutines each time.
+    /// Only fires until the first trigger, so with triggerOnce off the zone fires again on each
+    /// entry, not every physics step while the player stays inside.
     /// </summary>
     void OnTriggerStay(Collider other)
     {
-        ProcessTrigger(other);
+        if (!hasTriggered) ProcessTrigger(other);
     }
 
     private void ProcessTrigger(Collider other)

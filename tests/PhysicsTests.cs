@@ -257,17 +257,25 @@ public class PhysicsTests : EngineTest
     {
         var shake = Shake(1f, 2f);
         float most = 0;
+        // Other movement of the camera, here a rise each frame, is kept under the shake.
+        Vector3 moved = Vector3.zero;
         for (int i = 0; i < 28; i++, Engine.Frame())
         {
-            Assert.InRange(Offset().magnitude, 0, 0.7f);
+            Assert.InRange((Offset() - moved).magnitude, 0, 0.7f);
             Assert.InRange(Math.Abs(Offset().z), 0, 0.7f * 0.15f);
-            most = Math.Max(most, Offset().magnitude);
+            most = Math.Max(most, (Offset() - moved).magnitude);
+            moved += Vector3.up * 0.01f;
+            Camera.main.transform.position += Vector3.up * 0.01f;
         }
         Assert.True(shake.enabled);
         Assert.True(most > 0.1f);
         Frames(4);
         Assert.False(shake.enabled);
-        Assert.Equal(Vector3.zero, Offset());
+        Near(moved, Offset());
+        Camera.main.transform.position += Vector3.up;
+        shake.enabled = true;
+        Assert.False(shake.enabled);
+        Near(moved + Vector3.up, Offset());
     }
 
     [Fact]
@@ -284,12 +292,12 @@ public class PhysicsTests : EngineTest
         shake.enabled = true;
         Engine.Frame();
         Assert.False(shake.enabled);
-        Assert.Equal(Vector3.zero, Offset());
+        Near(Vector3.zero, Offset());
 
         Tap(KeyCode.Escape);
         shake.PlayShake();
         Frames(3);
-        Assert.Equal(Vector3.zero, Offset());
+        Near(Vector3.zero, Offset());
         Tap(KeyCode.Escape);
         Assert.NotEqual(Vector3.zero, Offset());
     }
@@ -395,10 +403,10 @@ public class PhysicsTests : EngineTest
     }
 
     [Fact]
-    public void TriggerFiresOnceOrEachStepAndOnlyForThePlayer()
+    public void TriggerFiresOnceOrOnEachEntryAndOnlyForThePlayer()
     {
         Assert.Equal(1, Fires(true, "Player"));
-        Assert.Equal(10, Fires(false, "Player"));
+        Assert.Equal(2, Fires(false, "Player"));
         Assert.Equal(0, Fires(false, "Untagged"));
     }
 
@@ -471,7 +479,7 @@ public class PhysicsTests : EngineTest
     [Fact]
     public void SharedPromptStaysWhileAnyClaimsAndAimNeedsTheThreshold()
     {
-        InteractorScript left = null, side = null;
+        InteractorScript left = null, side = null, spent = null;
         GameObject plain = null;
         Transform cam = null;
         Scene(() =>
@@ -484,6 +492,10 @@ public class PhysicsTests : EngineTest
             side.useSpecificInteractUI = true;
             side.specificInteractUI = plain;
             side.interactionAimAngle = 0.7f;
+            spent = Interactable(new Vector3(-2, 0, 0));
+            spent.interactOnce = true;
+            spent.useSpecificInteractUI = true;
+            spent.specificInteractUI = plain;
         });
         var prompt = GameObject.Find("InteractUI").GetComponent<CanvasGroup>();
         Frames(10);
@@ -498,6 +510,14 @@ public class PhysicsTests : EngineTest
         side.interactionAimAngle = 0.72f;
         Engine.Frame();
         Assert.False(plain.activeSelf);
+
+        // A spent interactor leaves the plain prompt it shared to the one aimed at now.
+        cam.rotation = Quaternion.Euler(0, 270, 0);
+        Tap(KeyCode.E);
+        cam.rotation = Quaternion.Euler(0, 135, 0);
+        side.interactionAimAngle = 0.7f;
+        Frames(2);
+        Assert.True(plain.activeSelf);
     }
 
     [Fact]

@@ -240,9 +240,10 @@ public class SwitchAndAnimationTests : EngineTest
         Assert.True(hips.localRotation == Quaternion.Euler(0f, 90f, 0f));
         Assert.True(hips.localScale == new Vector3(2f, 2f, 2f));
         Assert.True(spine.localPosition == new Vector3(0f, 1f, 1f));
+        hips.parent.localPosition = Vector3.forward;
         b.SetActive(true);
         Engine.Run(3f);
-        Assert.True(hips.localPosition == new Vector3(0f, 3f, 0f));
+        Assert.True(hips.localPosition == new Vector3(0f, 3f, 0f) && hips.parent.localPosition == Vector3.forward);
         Assert.True(spine.localPosition == Vector3.up);
         b.SetActive(false);
         Engine.Run(3f);
