@@ -479,7 +479,7 @@ public class PhysicsTests : EngineTest
     [Fact]
     public void SharedPromptStaysWhileAnyClaimsAndAimNeedsTheThreshold()
     {
-        InteractorScript left = null, side = null, spent = null;
+        InteractorScript left = null, side = null;
         GameObject plain = null;
         Transform cam = null;
         Scene(() =>
@@ -492,7 +492,7 @@ public class PhysicsTests : EngineTest
             side.useSpecificInteractUI = true;
             side.specificInteractUI = plain;
             side.interactionAimAngle = 0.7f;
-            spent = Interactable(new Vector3(-2, 0, 0));
+            var spent = Interactable(new Vector3(-2, 0, 0));
             spent.interactOnce = true;
             spent.useSpecificInteractUI = true;
             spent.specificInteractUI = plain;
