@@ -30,7 +30,7 @@ public class MainMenuManager : MonoBehaviour
 
     private bool isBusy = false;
 
-    // Key used in CheckpointSaveManager for the level
+    // Key used in SceneCheckpoint for the level
     private const string SAVE_SCENE_KEY = "Save_LastScene"; 
 
     void Start()
@@ -71,7 +71,7 @@ public class MainMenuManager : MonoBehaviour
             loadGameButton.onClick.RemoveAllListeners();
             loadGameButton.onClick.AddListener(OnLoadGameClicked);
 
-            // Only show the Load button if we actually have a save from CheckpointSaveManager
+            // Only show the Load button if we actually have a save from SceneCheckpoint
             bool hasSave = PlayerPrefs.HasKey(SAVE_SCENE_KEY) && !string.IsNullOrEmpty(PlayerPrefs.GetString(SAVE_SCENE_KEY));
             // A key that holds an empty string counts as no save, which matches the check in
             // OnLoadGameClicked.
@@ -85,7 +85,7 @@ public class MainMenuManager : MonoBehaviour
         {
             if (trophy.achievementObject == null || string.IsNullOrEmpty(trophy.specialCheckpointID)) continue;
 
-            // Look for the secret Special tag from your CheckpointSaveManager
+            // Look for the secret Special tag from your SceneCheckpoint
             string key = "Save_Special_" + trophy.specialCheckpointID;
             // Only a stored value of exactly 1 counts as unlocked. A missing key reads as 0, so
             // the trophy stays hidden.
