@@ -195,10 +195,10 @@ public class DialogueManager : MonoBehaviour
             }
 
            
-            TriggerScript rsScript = line.triggerObject.GetComponent<TriggerScript>();
-            if (rsScript != null)
+            TriggerScript triggerScript = line.triggerObject.GetComponent<TriggerScript>();
+            if (triggerScript != null)
             {
-                rsScript.onTrigger += () => _triggeredLines.Add(indexToTrigger);
+                triggerScript.onTrigger += () => _triggeredLines.Add(indexToTrigger);
                 continue;
             }
 
