@@ -178,11 +178,7 @@ public class InteractorScript : MonoBehaviour
         {
             if (currentUI == null)
             {
-                GameObject uiInstance = GameObject.Find("InteractUI");
-                if (uiInstance != null)
-                {
-                    currentUI = uiInstance;
-                }
+                currentUI = GameObject.Find("InteractUI");
             }
             targetUI = currentUI;
         }
