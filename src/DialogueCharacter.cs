@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-// --- NEW CHARACTER DATABASE ---
+// --- CHARACTER DATABASE ---
 [Serializable]
 public class DialogueCharacter
 {    

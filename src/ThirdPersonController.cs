@@ -426,7 +426,7 @@ public class ThirdPersonController : MonoBehaviour, ICameraRestPoseProvider
     }
 
     // ==========================================
-    // CAMERA: RE-ALIGNED COLLISION DETECTION
+    // CAMERA: ORBIT & COLLISION
     // ==========================================
     void HandleCameraOrbit()
     {
